@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using System.Xml;
+using System.Xml.Serialization;
+
+namespace Marshal.Router.XPath
+{
+	/// <summary>
+	/// Builds instances of classType from each XML node that xpath selects, filling properties
+	/// through per-property XPaths.
+	/// </summary>
+	public class XPathObject
+	{
+		public string prefix
+		{
+			get;
+			set;
+		}
+		public string xpath
+		{
+			get;
+			set;
+		}
+		public Type classType
+		{
+			get;
+			set;
+		}
+		public List<XPathProperty> propertyXPaths
+		{
+			get;
+			set;
+		}
+		public object[] CreateInstancesFromText(string xml)
+		{
+			object[] result;
+			using (MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
+			{
+				result = this.CreateInstances(memoryStream);
+			}
+			return result;
+		}
+		public object[] CreateInstances(string xmlFile)
+		{
+			object[] result;
+			using (FileStream fileStream = new FileStream(xmlFile, FileMode.Open, FileAccess.Read))
+			{
+				result = this.CreateInstances(fileStream);
+			}
+			return result;
+		}
+		public object[] CreateInstances(Stream stream)
+		{
+			List<object> list = new List<object>();
+			XmlDocument xmlDocument = new XmlDocument();
+			// With a null resolver, external DTDs and entities are not fetched while loading.
+			xmlDocument.XmlResolver = null;
+			xmlDocument.Load(stream);
+			XmlNamespaceManager xmlNamespaceManager = new XmlNamespaceManager(xmlDocument.NameTable);
+			if (xmlDocument.DocumentElement != null)
+			{
+				// The root element's namespace is bound to prefix, so XPaths must qualify names
+				// even for the default namespace, as in p:Row.
+				xmlNamespaceManager.AddNamespace(this.prefix, xmlDocument.DocumentElement.NamespaceURI);
+				foreach (XmlAttribute xmlAttribute in xmlDocument.DocumentElement.Attributes)
+				{
+					// Other xmlns: declarations on the root are registered too; one that uses
+					// prefix itself is skipped so it cannot replace the binding above.
+					if (xmlAttribute.Name.StartsWith("xmlns:") && string.Compare(this.prefix, xmlAttribute.LocalName) != 0)
+					{
+						xmlNamespaceManager.AddNamespace(xmlAttribute.LocalName, xmlAttribute.Value);
+					}
+				}
+			}
+			// A document without a root element fails here with a null reference.
+			XmlNodeList xmlNodeList = xmlDocument.DocumentElement.SelectNodes(this.xpath, xmlNamespaceManager);
+			foreach (XmlNode xmlNode in xmlNodeList)
+			{
+				// classType needs a public parameterless constructor.
+				object obj = this.classType.Assembly.CreateInstance(this.classType.FullName);
+				foreach (XPathProperty current in this.propertyXPaths)
+				{
+					// An unknown property name gives null and fails on the converter lookup below.
+					PropertyInfo property = this.classType.GetProperty(current.property);
+					XmlNode xmlNode2 = xmlNode.SelectSingleNode(current.xpath, xmlNamespaceManager);
+					TypeConverter converter = TypeDescriptor.GetConverter(property.PropertyType);
+					// Properties whose type cannot be converted from string are left at their
+					// defaults.
+					if (converter != null && converter.CanConvertFrom(typeof(string)))
+					{
+						if (xmlNode2 != null)
+						{
+							// Attributes give their value; elements give their full inner text.
+							string text = xmlNode2 as XmlAttribute != null ? xmlNode2.Value : xmlNode2.InnerText;
+							property.SetValue(obj, converter.ConvertFromString(text), null);
+						}
+						else
+						{
+							// A missing node with no fallback leaves the property unchanged.
+							if (current.fallback != null)
+							{
+								property.SetValue(obj, converter.ConvertFromString(current.fallback), null);
+							}
+						}
+					}
+				}
+				list.Add(obj);
+			}
+			return list.ToArray();
+		}
+		/// <summary>
+		/// Resets the mapping so every non-indexed public property is read from the attribute of
+		/// the same name on elements named after the type.
+		/// </summary>
+		public void Template(Type templateType)
+		{
+			this.prefix = "p";
+			this.xpath = "//" + this.prefix + ":" + templateType.Name;
+			this.classType = templateType;
+			// Needs a non-null propertyXPaths, which the parameterless constructor provides.
+			this.propertyXPaths.Clear();
+			PropertyInfo[] properties = templateType.GetProperties();
+			for (int i = 0; i < properties.Length; i++)
+			{
+				PropertyInfo propertyInfo = properties[i];
+				if (propertyInfo.GetIndexParameters().Length == 0)
+				{
+					this.propertyXPaths.Add(new XPathProperty
+					{
+						xpath = "@" + propertyInfo.Name,
+						property = propertyInfo.Name
+					});
+				}
+			}
+		}
+		public void Serialize(string xpathFile)
+		{
+			using (Stream stream = new FileStream(xpathFile, FileMode.Create))
+			{
+				using (XmlTextWriter xmlTextWriter = new XmlTextWriter(stream, Encoding.UTF8))
+				{
+					xmlTextWriter.Formatting = Formatting.Indented;
+					XmlSerializer xmlSerializer = new XmlSerializer(typeof(XPathObject));
+					xmlSerializer.Serialize(xmlTextWriter, this);
+				}
+			}
+		}
+		public void Deserialize(string xpathFile)
+		{
+			using (FileStream fileStream = new FileStream(xpathFile, FileMode.Open))
+			{
+				using (XmlReader xmlReader = XmlReader.Create(fileStream))
+				{
+					XmlSerializer xmlSerializer = new XmlSerializer(typeof(XPathObject));
+					object obj = xmlSerializer.Deserialize(xmlReader);
+					if (obj is XPathObject)
+					{
+						// prefix is not copied, so a loaded mapping keeps "p".
+						this.xpath = (obj as XPathObject).xpath;
+						this.classType = (obj as XPathObject).classType;
+						this.propertyXPaths = (obj as XPathObject).propertyXPaths;
+					}
+				}
+			}
+		}
+		public override string ToString()
+		{
+			return string.Format("{0}=>{1}", this.xpath ?? "", this.classType.FullName ?? "");
+		}
+		public XPathObject(string xpathFile) : this()
+		{
+			this.Deserialize(xpathFile);
+		}
+		public XPathObject()
+		{
+			this.prefix = "p";
+			this.propertyXPaths = new List<XPathProperty>();
+		}
+	}
+}
