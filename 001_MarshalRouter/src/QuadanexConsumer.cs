@@ -2,9 +2,7 @@ using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 
-using R2B.Controls;
 using R2B.JSON;
-using R2B.Utilities;
 
 using Marshal.Router.SQLParser;
 

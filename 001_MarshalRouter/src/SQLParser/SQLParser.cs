@@ -640,7 +640,7 @@ namespace Marshal.Router.SQLParser
     }//SQLNameValue
     /// <summary>
     /// Placeholders are numbered in the order of the post-order walk, so the Nth "?" reached takes
-    /// boundParameters[N]. A null bound value maps to null but does not advance the index.
+    /// boundParameters[N]; a null bound value maps to null.
     /// </summary>
     protected void Setup(List<object> boundParameters)
     {
@@ -665,7 +665,7 @@ namespace Marshal.Router.SQLParser
                   {
                     _nameValue.Add(cpt.Exits[i].Token, cpt.Exits[explicitValue].Token);
                     if (cpt.Exits[explicitValue].Type == EParserToken.AttributeName && cpt.Exits[explicitValue].Token == "?")
-                      _nameValue[cpt.Exits[i].Token] = (npi < boundParameters.Count && boundParameters[npi] != null ? boundParameters[npi++].ToString() : null);
+                      _nameValue[cpt.Exits[i].Token] = (npi < boundParameters.Count && boundParameters[npi++] != null ? boundParameters[npi - 1].ToString() : null);
                   }
                 }//if
               }

@@ -1,0 +1,38 @@
+// Stand-in for the R2B JSON library (R2B.JSON.JSONArray): only the members that Marshal Router
+// calls. An ArrayList, since the router casts it to one.
+using System;
+using System.Collections;
+using System.Web.Script.Serialization;
+
+namespace R2B.JSON
+{
+	public class JSONArray : ArrayList
+	{
+		public JSONArray()
+		{
+		}
+
+		public JSONArray(string text)
+		{
+			IList items = new JavaScriptSerializer().DeserializeObject(text) as IList;
+			if (items == null)
+			{
+				throw new FormatException("A JSON array must begin with '['.");
+			}
+			foreach (object item in items)
+			{
+				this.Add(JSONObject.Wrap(item));
+			}
+		}
+
+		public void Put(object value)
+		{
+			this.Add(value);
+		}
+
+		public override string ToString()
+		{
+			return new JavaScriptSerializer().Serialize(JSONObject.Plain(this));
+		}
+	}
+}

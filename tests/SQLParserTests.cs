@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Marshal.Router.SQLParser;
+using R2B.JSON;
+using Xunit;
+
+namespace Marshal.Router.Tests
+{
+	public class SQLParserTests
+	{
+		[Fact]
+		public void ParsesRenamesCountsAndWritesBackAFilter()
+		{
+			CParser parser = new CParser("Orders.Customer = 'Ann' AND (total > 10.5 OR paid = 1) AND -x * (y - z) = f(a, 'é', 3)");
+			Assert.Equal("\"Orders\".\"Customer\"='Ann' and (\"total\">10.5 or \"paid\"=1) and -\"x\"*(\"y\"-\"z\")=f(\"a\",N'é',3)", parser.RefactorTop());
+
+			Assert.Equal(1, parser.Replace(parser.Top, EParseReplace.ObjectName, "orders", null, "O"));
+			Assert.Equal(1, parser.Replace(parser.Top, EParseReplace.AttributeName, null, "TOTAL", "amount"));
+			Assert.Equal(1, parser.Replace(parser.Top, EParseReplace.AttributeName, "O", "customer", "Client"));
+			Assert.Equal(1, parser.Occurances(parser.Top, "o", null));
+			Assert.Equal(0, parser.Occurances(parser.Top, null, "total"));
+			Assert.Equal("\"O\".\"Client\"='Ann' and (\"amount\">10.5 or \"paid\"=1) and -\"x\"*(\"y\"-\"z\")=f(\"a\",N'é',3)", parser.RefactorTop());
+
+			List<string> names = new List<string>();
+			parser.Traverse(parser.Top, token => names.Add(token.Token), true);
+			Assert.Equal(new[] { ".", "amount", "paid", "x", "y", "z", "a" }, names);
+		}
+
+		[Fact]
+		public void KeepsTheBracketsThatPrecedenceNeeds()
+		{
+			Assert.Equal("(\"a\"-\"b\")-\"c\"", new CParser("(a - b) - c").RefactorTop());
+			Assert.Equal("\"a\"*(\"b\"+\"c\")", new CParser("a * (b + c)").RefactorTop());
+			Assert.Equal("\"a\"+\"b\"*\"c\"", new CParser("a + (b * c)").RefactorTop());
+			Assert.Equal("\"a\" is not null  and \"b\" is null ", new CParser("a IS NOT NULL AND b is null").RefactorTop());
+			Assert.Null(new CParser("").Top);
+		}
+
+		[Fact]
+		public void BadInputThrowsTheLexersOrTheParsersMessage()
+		{
+			Assert.Equal("Lexical: unable to interpret '#'!", Assert.Throws<Exception>(() => new CParser("a = #")).Message);
+			Assert.Equal("Parser: Operator '=' requires 2 operands!", Assert.Throws<Exception>(() => new CParser("a =")).Message);
+			Assert.Equal("Parser: Enumerator ',' requires 2 operands!", Assert.Throws<Exception>(() => new CParser("f(a,)")).Message);
+		}
+
+		public static void Method(string customer, int id, DateTime missing, System.Net.Sockets.Socket socket, Money amount)
+		{
+		}
+
+		[Serializable]
+		public class Money
+		{
+			public decimal Value { get; set; }
+		}
+
+		private static ParameterInfo Parameter(string name)
+		{
+			return Array.Find(typeof(SQLParserTests).GetMethod("Method").GetParameters(), p => p.Name == name);
+		}
+
+		[Fact]
+		public void PairsNamesWithTheirValuesAndBindsPlaceholdersInOrder()
+		{
+			SQLNameValue values = new SQLNameValue(new JSONObject("{\"statement\":\"SELECT Id, Customer FROM Orders.ByCustomer WHERE customer = ? AND 7 = id AND status = 'open' AND x = ?\",\"parameters\":[{\"value\":\"Ann\"},{\"value\":2}]}"));
+			Assert.Equal(new[] { "Id", "Customer" }, values.Columns);
+			Assert.Equal("Ann", values.NameValuePairs["customer"]);
+			Assert.Equal("7", values.NameValuePairs["id"]);
+			Assert.Equal("open", values.NameValuePairs["status"]);
+			Assert.Equal("2", values.NameValuePairs["x"]);
+			Assert.Equal("Ann", values.Val(Parameter("customer")));
+			Assert.Equal(7, values.Val(Parameter("id")));
+			Assert.Null(values.Val(Parameter("missing")));
+		}
+
+		[Fact]
+		public void ANullBoundValueLeavesTheNextPlaceholderItsOwnValue()
+		{
+			SQLNameValue values = new SQLNameValue("a = ? AND b = ?", new List<object> { null, "x" });
+			Assert.Null(values.NameValuePairs["a"]);
+			Assert.Equal("x", values.NameValuePairs["b"]);
+		}
+
+		[Fact]
+		public void ValReadsXmlForSerializableTypesAndRefusesOthers()
+		{
+			SQLNameValue values = new SQLNameValue("amount = '<Money><Value>2.5</Value></Money>' AND socket = 'x'", new List<object>());
+			Assert.Equal(2.5m, ((Money)values.Val(Parameter("amount"))).Value);
+			Assert.Throws<NotSupportedException>(() => values.Val(Parameter("socket")));
+		}
+	}
+}
