@@ -45,7 +45,7 @@ namespace Marshal.Router.Tests
 			Assert.Equal("Parser: Enumerator ',' requires 2 operands!", Assert.Throws<Exception>(() => new CParser("f(a,)")).Message);
 		}
 
-		public static void Method(string customer, int id, DateTime missing, System.Net.Sockets.Socket socket, Money amount)
+		private static void Method(string customer, int id, DateTime missing, System.Net.Sockets.Socket socket, Money amount)
 		{
 		}
 
@@ -57,7 +57,7 @@ namespace Marshal.Router.Tests
 
 		private static ParameterInfo Parameter(string name)
 		{
-			return Array.Find(typeof(SQLParserTests).GetMethod("Method").GetParameters(), p => p.Name == name);
+			return Array.Find(typeof(SQLParserTests).GetMethod("Method", BindingFlags.NonPublic | BindingFlags.Static).GetParameters(), p => p.Name == name);
 		}
 
 		[Fact]

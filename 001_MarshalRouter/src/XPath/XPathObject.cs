@@ -25,10 +25,26 @@ namespace Marshal.Router.XPath
 			get;
 			set;
 		}
+		[XmlIgnore]
 		public Type classType
 		{
 			get;
 			set;
+		}
+		/// <summary>
+		/// classType by its assembly-qualified name, which is how a mapping file carries it.
+		/// </summary>
+		[XmlElement("classType")]
+		public string classTypeName
+		{
+			get
+			{
+				return this.classType == null ? null : this.classType.AssemblyQualifiedName;
+			}
+			set
+			{
+				this.classType = value == null ? null : Type.GetType(value, true);
+			}
 		}
 		public List<XPathProperty> propertyXPaths
 		{
