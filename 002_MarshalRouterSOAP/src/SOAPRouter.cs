@@ -122,7 +122,7 @@ namespace Marshal.Router.SOAP
 
                 bool omitTables = schema.OptBoolean("omit_tables") ?? false;
                 bool omitColumns = schema.OptBoolean("omit_columns") ?? false;
-                bool misc = schema.OptBoolean("omit_columns") ?? false;
+                bool misc = schema.OptBoolean("emit_misc") ?? false;
                 string tableCat = schema.OptString("table_cat");
                 string tableSchem = schema.OptString("table_schem");
                 string tableName = schema.OptString("table_name");
