@@ -3,6 +3,10 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using Xunit;
+
+// One test at a time: the event log test points Mono's event log at a folder of its own.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Marshal.Router.Tests
 {
