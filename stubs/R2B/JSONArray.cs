@@ -14,15 +14,12 @@ namespace R2B.JSON
 
 		public JSONArray(string text)
 		{
-			IList items = new JavaScriptSerializer().DeserializeObject(text) as IList;
+			JSONArray items = JSONObject.Wrap(new JavaScriptSerializer().DeserializeObject(text)) as JSONArray;
 			if (items == null)
 			{
 				throw new FormatException("A JSON array must begin with '['.");
 			}
-			foreach (object item in items)
-			{
-				this.Add(JSONObject.Wrap(item));
-			}
+			this.AddRange(items);
 		}
 
 		public void Put(object value)

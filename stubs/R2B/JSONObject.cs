@@ -18,15 +18,12 @@ namespace R2B.JSON
 
 		public JSONObject(string text)
 		{
-			Dictionary<string, object> map = new JavaScriptSerializer().DeserializeObject(text) as Dictionary<string, object>;
-			if (map == null)
+			JSONObject json = JSONObject.Wrap(new JavaScriptSerializer().DeserializeObject(text)) as JSONObject;
+			if (json == null)
 			{
 				throw new FormatException("A JSON object must begin with '{'.");
 			}
-			foreach (KeyValuePair<string, object> pair in map)
-			{
-				this._map[pair.Key] = JSONObject.Wrap(pair.Value);
-			}
+			this._map = json._map;
 		}
 
 		public object Get(string key)

@@ -665,7 +665,7 @@ namespace Marshal.Router.SQLParser
                   {
                     _nameValue.Add(cpt.Exits[i].Token, cpt.Exits[explicitValue].Token);
                     if (cpt.Exits[explicitValue].Type == EParserToken.AttributeName && cpt.Exits[explicitValue].Token == "?")
-                      _nameValue[cpt.Exits[i].Token] = (npi < boundParameters.Count && boundParameters[npi++] != null ? boundParameters[npi - 1].ToString() : null);
+                      _nameValue[cpt.Exits[i].Token] = (npi < boundParameters.Count ? boundParameters[npi++] : null)?.ToString();
                   }
                 }//if
               }
