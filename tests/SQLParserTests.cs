@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using Marshal.Router.SQLParser;
 using R2B.JSON;
@@ -25,12 +26,29 @@ namespace Marshal.Router.Tests
 			List<string> names = new List<string>();
 			parser.Traverse(parser.Top, token => names.Add(token.Token), true);
 			Assert.Equal(new[] { ".", "amount", "paid", "x", "y", "z", "a" }, names);
+
+			InGerman(() => Assert.Equal("\"total\">10.5", new CParser("total > 10.5").RefactorTop()));
+		}
+
+		private static void InGerman(Action action)
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				action();
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]
 		public void KeepsTheBracketsThatPrecedenceNeeds()
 		{
-			Assert.Equal("(\"a\"-\"b\")-\"c\"", new CParser("(a - b) - c").RefactorTop());
+			Assert.Equal("\"a\"-\"b\"-\"c\"", new CParser("(a - b) - c").RefactorTop());
+			Assert.Equal("\"a\"-(\"b\"-\"c\")", new CParser("a - (b - c)").RefactorTop());
 			Assert.Equal("\"a\"*(\"b\"+\"c\")", new CParser("a * (b + c)").RefactorTop());
 			Assert.Equal("\"a\"+\"b\"*\"c\"", new CParser("a + (b * c)").RefactorTop());
 			Assert.Equal("\"a\" is not null  and \"b\" is null ", new CParser("a IS NOT NULL AND b is null").RefactorTop());
@@ -45,7 +63,7 @@ namespace Marshal.Router.Tests
 			Assert.Equal("Parser: Enumerator ',' requires 2 operands!", Assert.Throws<Exception>(() => new CParser("f(a,)")).Message);
 		}
 
-		private static void Method(string customer, int id, DateTime missing, System.Net.Sockets.Socket socket, Money amount)
+		private static void Method(string customer, int id, DateTime missing, System.Net.Sockets.Socket socket, Money amount, decimal total)
 		{
 		}
 
@@ -72,6 +90,18 @@ namespace Marshal.Router.Tests
 			Assert.Equal("Ann", values.Val(Parameter("customer")));
 			Assert.Equal(7, values.Val(Parameter("id")));
 			Assert.Null(values.Val(Parameter("missing")));
+
+			values = new SQLNameValue(new JSONObject("{\"statement\":\"SELECT Id,\\nTotal\\nFROM Orders\\nWHERE total > ? AND f(?) = 1\\nAND a = ? AND a = ? AND b = ?\",\"parameters\":[{\"value\":1},{\"value\":2},{\"value\":3},{\"value\":4},{\"value\":5}]}"));
+			Assert.Equal(new[] { "Id", "Total" }, values.Columns);
+			Assert.Equal("3", values.NameValuePairs["a"]);
+			Assert.Equal("5", values.NameValuePairs["b"]);
+
+			InGerman(() =>
+			{
+				values = new SQLNameValue("total = 1.5 AND customer = ?", new List<object> { 0.5m });
+				Assert.Equal(1.5m, values.Val(Parameter("total")));
+				Assert.Equal("0.5", values.Val(Parameter("customer")));
+			});
 		}
 
 		[Fact]

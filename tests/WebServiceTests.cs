@@ -102,7 +102,9 @@ namespace Marshal.Router.Tests
 			List<JSONObject> lines = this._web.Ask(this._web.Asmx, "\"statements\":["
 				+ "{\"statement\":\"SELECT Id, Total, Placed, Paid FROM Orders.ByCustomer WHERE customer = ?\",\"parameters\":[{\"value\":\"Ann\"}],\"result\":{\"mode\":\"name\"},\"metadata\":true},"
 				+ "{\"statement\":\"SELECT Customer, Total FROM Orders.ById WHERE id = 2\",\"result\":{\"mode\":\"ordinal\"}},"
-				+ "{\"statement\":\"SELECT Total FROM TotalByCustomer WHERE customer = 'Ann'\",\"result\":{}}]");
+				+ "{\"statement\":\"SELECT Total FROM TotalByCustomer WHERE customer = 'Ann'\",\"result\":{}},"
+				+ "{\"statement\":\"SELECT *\\nFROM Orders.ById\\nWHERE id = 1\",\"result\":{}},"
+				+ "{\"statement\":\"select id, CUSTOMER from Orders.ByCustomer where customer = 'Bob'\",\"result\":{}}]");
 			Assert.Equal(0, lines[0].Get("index"));
 			Assert.Equal("Id:INTEGER,Total:DECIMAL,Placed:TIMESTAMP,Paid:BOOLEAN", string.Join(",", lines[0].GetJSONArray("columns").Cast<JSONObject>().Select(c => c.GetString("columnname") + ":" + c.GetString("columntypename"))));
 			Assert.Equal(new[]
@@ -111,6 +113,8 @@ namespace Marshal.Router.Tests
 				"{\"index\":[0,1],\"result\":{\"Id\":3,\"Total\":\"7.25\",\"Placed\":\"2026-03-15 18:45:00\",\"Paid\":false}}",
 				"{\"index\":[1,0],\"result\":{\"1\":\"Bob\",\"2\":\"3\"},\"mode\":\"ordinal\"}",
 				"{\"index\":[2,0],\"result\":{\"Total\":\"19.75\"}}",
+				"{\"index\":[3,0],\"result\":{\"Id\":1,\"Customer\":\"Ann\",\"Total\":\"12.50\",\"Placed\":\"2026-01-05 09:30:00\",\"Paid\":true}}",
+				"{\"index\":[4,0],\"result\":{\"id\":2,\"CUSTOMER\":\"Bob\"}}",
 			}, lines.Skip(1).Select(line => line.ToString()));
 		}
 

@@ -48,7 +48,7 @@ namespace Marshal.Router.SOAP
             //From ConnectionString, get the parameters
             for (int index = 1; index < properties.Length; index++)
             {
-                var parameters = properties[index].Split('=');
+                var parameters = properties[index].Split(new char[] { '=' }, 2);
                 if (parameters.Length == 2)
                 {
                     if (string.Compare(parameters[0], "uid", true) == 0)

@@ -56,6 +56,7 @@ namespace Marshal.Router.SOAP
                         sourceDescription = new XmlTextReader(URI.ToString() + "?wsdl") { DtdProcessing = DtdProcessing.Prohibit };
                     }
 
+                    using (sourceDescription)
                     if (ServiceDescription.CanRead(sourceDescription))
                     {
                         ServiceDescription description = ServiceDescription.Read(sourceDescription);

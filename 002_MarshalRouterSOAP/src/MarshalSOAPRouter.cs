@@ -47,6 +47,7 @@ namespace Marshal.Router.SOAP
             catch (Exception ex)
             {
                 EventLogger.Log(ex.Message, EventLogEntryType.Error);
+                throw;
             }
         }
 

@@ -136,7 +136,7 @@ namespace Marshal.Router.SOAP
                 if (!omitTables)
                 {
                     JSONArray tables = new JSONArray();
-                    if ((tableType ?? "").ToUpper().Contains("TABLE"))
+                    if (string.IsNullOrEmpty(tableType) || tableType.ToUpper().Contains("TABLE"))
                     { 
                         client.AvailableServices().ForEach(service =>
                         {
@@ -239,7 +239,7 @@ namespace Marshal.Router.SOAP
                         List<string> columns = new List<string>();
                         if (statementJson.Opt("result") != null)
                         {
-                            foreach (Match m in Regex.Matches(Regex.Match(statementJson.GetString("statement"), @"SELECT(.+)FROM", RegexOptions.IgnoreCase).Groups[1].Value, @"[^,\s]+"))
+                            foreach (Match m in Regex.Matches(Regex.Match(statementJson.GetString("statement"), @"SELECT(.+)FROM", RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups[1].Value, @"[^,\s]+"))
                             {
                                 columns.Add(m.Value);
                             }
@@ -258,6 +258,11 @@ namespace Marshal.Router.SOAP
                         DynamicBase soapc = CreateClient(cs);
                         string service = soapc.AvailableServices().Find(s => string.IsNullOrEmpty(schema) || s == schema);
                         MethodInfo mi = soapc.AvailableMethods(service).Find(i => string.Compare(i.Name, table) == 0);
+                        // A lone "*" selects every property of the returned rows, as the schema lists them
+                        if (columns.Count == 1 && columns[0] == "*" && !(mi.ReturnType.IsValueType || mi.ReturnType == typeof(string) || mi.ReturnType == typeof(byte[])))
+                        {
+                            columns = new List<PropertyInfo>(mi.ReturnType.IsArray ? mi.ReturnType.GetElementType().GetProperties() : mi.ReturnType.GetProperties()).FindAll(pi => pi.GetIndexParameters().Length == 0 && pi.CanRead).ConvertAll(pi => pi.Name);
+                        }
                         List<object> args = new List<object>();
                         foreach (ParameterInfo pi in mi.GetParameters())
                         {
@@ -283,7 +288,7 @@ namespace Marshal.Router.SOAP
                                         }
                                         else
                                         {
-                                            columnsJson.Put(ColumnToMetadata(service, mi, mi.ReturnType.IsArray ? mi.ReturnType.GetElementType().GetProperty(s) : mi.ReturnType.GetProperty(s)));
+                                            columnsJson.Put(ColumnToMetadata(service, mi, mi.ReturnType.IsArray ? mi.ReturnType.GetElementType().GetProperty(s, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase) : mi.ReturnType.GetProperty(s, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)));
                                         }
                                     }
                                     metadataJsonObject.Put("columns", columnsJson);
@@ -314,7 +319,7 @@ namespace Marshal.Router.SOAP
                                         JSONObject rowJson = new JSONObject();
                                         foreach (string s in columns)
                                         {
-                                            SetValue(rowJson, ordinalMode ? Ordinal(columns, s).ToString() : s, mi.ReturnType.GetElementType().GetProperty(s).GetValue((result as Array).GetValue(i), null));
+                                            SetValue(rowJson, ordinalMode ? Ordinal(columns, s).ToString() : s, mi.ReturnType.GetElementType().GetProperty(s, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase).GetValue((result as Array).GetValue(i), null));
                                         }
 
                                         JSONObject posVal = new JSONObject();
@@ -332,7 +337,7 @@ namespace Marshal.Router.SOAP
                                     JSONObject rowJson = new JSONObject();
                                     foreach (string s in columns)
                                     {
-                                        SetValue(rowJson, ordinalMode ? Ordinal(columns, s).ToString() : s, mi.ReturnType.GetProperty(s).GetValue(result, null));
+                                        SetValue(rowJson, ordinalMode ? Ordinal(columns, s).ToString() : s, mi.ReturnType.GetProperty(s, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase).GetValue(result, null));
                                     }
                                     JSONObject posVal = new JSONObject();
                                     posVal.Put("index", new JSONArray("[" + resultSetNo.ToString() + ", 0]"));

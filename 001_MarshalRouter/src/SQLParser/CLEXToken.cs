@@ -66,9 +66,8 @@ namespace Marshal.Router.SQLParser
 					}
 					return this._token.Substring(1, this._token.Length - 2);
 				case ELEXToken.NumericConstant:
-					// Parsed invariantly but printed in the current culture, so 1.50 may become
-					// 1,5.
-					return Convert.ToDouble(this._token, System.Globalization.CultureInfo.InvariantCulture).ToString();
+					// Parsed and printed invariantly, so 1.50 becomes 1.5 in any culture.
+					return Convert.ToDouble(this._token, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
 				}
 				return this._token;
 			}

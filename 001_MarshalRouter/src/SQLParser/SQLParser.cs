@@ -104,14 +104,15 @@ namespace Marshal.Router.SQLParser
       return false;
     }//RightHasHigherPrecedence
     /// <summary>
-    /// Picks the loosest-binding token. The strict &lt; keeps the first of equal precedence, so "a
-    /// - b - c" splits at the first "-" and its right side becomes "b - c".
+    /// Picks the loosest-binding token. Of equal precedence, the last two-operand operator is
+    /// taken, so "a - b - c" splits at the second "-" and its left side becomes "a - b"; otherwise
+    /// the first is kept, so a "," list splits at its first ",".
     /// </summary>
     protected CParserToken FindHighestPrecedence(List<CParserToken> list)
     {
       CParserToken c = null;
       foreach(CParserToken cpt in list)
-        c = (c == null || c.Precedence < cpt.Precedence) ? cpt : c;
+        c = (c == null || c.Precedence < cpt.Precedence || (c.Precedence == cpt.Precedence && cpt.Type == EParserToken.Operator && cpt.NumberOfExits == 2)) ? cpt : c;
       return c;
     }//FindHighestPrecedence
     /// <summary>
@@ -308,9 +309,9 @@ namespace Marshal.Router.SQLParser
           RefactorFunctionChildren(list, top);
           break;
         case EParserToken.NumericConstant:
-          // Parses numbers with the current culture but writes them with the invariant culture, so
-          // "1,5" under a comma-decimal culture comes out as "1.5".
-          list.Add(new CLEXToken(ELEXToken.NumericConstant, Convert.ToDouble(top.Token).ToString(CultureInfo.InvariantCulture)));
+          // Reads and writes numbers with the invariant culture, so "1.5" stays "1.5" under a
+          // comma-decimal culture.
+          list.Add(new CLEXToken(ELEXToken.NumericConstant, Convert.ToDouble(top.Token, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture)));
           break;
         case EParserToken.Operator:
         case EParserToken.Enumerator:
@@ -321,13 +322,15 @@ namespace Marshal.Router.SQLParser
           }
           else
           {
-            // A left operand is parenthesised only when it binds looser than the operator. An
-            // equal-precedence right operand is also parenthesised, which keeps "a - (b - c)"
-            // intact.
-            RefactorOperatorChild(list, top, 0, !RightHasHigherPrecedence(top.Exits[0], top)); //false if top.Exits[0] < top
+            // A two-operand operator groups to the left, so its left operand is parenthesised only
+            // when it binds looser than the operator, and an equal-precedence right operand is
+            // parenthesised too, which keeps "a - (b - c)" intact. A "," list, which groups to the
+            // right, and a postfix operator's operand take the mirrored rule.
+            bool leftGrouped = top.Type == EParserToken.Operator && top.NumberOfExits == 2;
+            RefactorOperatorChild(list, top, 0, leftGrouped ? RightHasHigherPrecedence(top, top.Exits[0]) : !RightHasHigherPrecedence(top.Exits[0], top)); //false if top.Exits[0] < top
             list.Add(new CLEXToken(ELEXToken.Operator, top.Token));
             if (top.Exits.Count > 1)
-              RefactorOperatorChild(list,   top, 1, RightHasHigherPrecedence(top, top.Exits[1]));
+              RefactorOperatorChild(list,   top, 1, leftGrouped ? !RightHasHigherPrecedence(top.Exits[1], top) : RightHasHigherPrecedence(top, top.Exits[1]));
           }
           break;
         case EParserToken.StringConstant:
@@ -585,8 +588,8 @@ namespace Marshal.Router.SQLParser
 
     /// <summary>
     /// Returns null when the parameter name is missing or unbound. Otherwise it converts through
-    /// the type's TypeConverter, or XML-deserialises it when the type is serializable, and throws
-    /// for any other type.
+    /// the type's TypeConverter with the invariant culture, or XML-deserialises it when the type
+    /// is serializable, and throws for any other type.
     /// </summary>
     public object Val(ParameterInfo pi)
     {
@@ -594,7 +597,7 @@ namespace Marshal.Router.SQLParser
         return null;
       TypeConverter convert = TypeDescriptor.GetConverter(pi.ParameterType);
       if (convert != null && convert.CanConvertFrom(typeof(string)))
-        return convert.ConvertFromString(_nameValue[pi.Name]);
+        return convert.ConvertFromInvariantString(_nameValue[pi.Name]);
       else
         if (pi.ParameterType.IsSerializable)
         {
@@ -618,13 +621,13 @@ namespace Marshal.Router.SQLParser
     public SQLNameValue(JSONObject statementJson)
     {
       // Takes everything after the first "WHERE", matched in any letter case, to the end of the
-      // statement, so any clause after WHERE becomes part of the filter.
-      Match     match = Regex.Match(statementJson.GetString("statement"), @"WHERE(.+)$", RegexOptions.IgnoreCase);
+      // statement, across lines, so any clause after WHERE becomes part of the filter.
+      Match     match = Regex.Match(statementJson.GetString("statement"), @"WHERE(.+)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
       _where = (match.Success && match.Groups.Count >= 2 ? match.Groups[1].Value.Trim() : "");
       _columns = new List<string>();
       // Splits the select list on commas and whitespace, so "a AS b" gives the three entries "a",
       // "AS" and "b". The greedy match runs to the last "FROM".
-      foreach(Match m in Regex.Matches(Regex.Match(statementJson.GetString("statement"), @"SELECT(.+)FROM", RegexOptions.IgnoreCase).Groups[1].Value, @"[^,\s]+"))
+      foreach(Match m in Regex.Matches(Regex.Match(statementJson.GetString("statement"), @"SELECT(.+)FROM", RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups[1].Value, @"[^,\s]+"))
         _columns.Add(m.Value.Trim());
 
       List<object>  boundParameters = new List<object>();
@@ -640,7 +643,8 @@ namespace Marshal.Router.SQLParser
     }//SQLNameValue
     /// <summary>
     /// Placeholders are numbered in the order of the post-order walk, so the Nth "?" reached takes
-    /// boundParameters[N]; a null bound value maps to null.
+    /// boundParameters[N], wherever it stands; a null bound value maps to null. Bound values are
+    /// written with the invariant culture, as Val reads them.
     /// </summary>
     protected void Setup(List<object> boundParameters)
     {
@@ -651,6 +655,8 @@ namespace Marshal.Router.SQLParser
         if (parser != null && parser.Top != null)
           parser.Traverse(parser.Top, delegate(CParserToken cpt)
           {
+            if (cpt.Type == EParserToken.AttributeName && cpt.Token == "?")
+              npi++;
             if (cpt.Type == EParserToken.Operator && cpt.Token == "=")
               for(int i = 0; i < 2; i++)
               {
@@ -665,7 +671,7 @@ namespace Marshal.Router.SQLParser
                   {
                     _nameValue.Add(cpt.Exits[i].Token, cpt.Exits[explicitValue].Token);
                     if (cpt.Exits[explicitValue].Type == EParserToken.AttributeName && cpt.Exits[explicitValue].Token == "?")
-                      _nameValue[cpt.Exits[i].Token] = (npi < boundParameters.Count ? boundParameters[npi++] : null)?.ToString();
+                      _nameValue[cpt.Exits[i].Token] = npi <= boundParameters.Count && boundParameters[npi - 1] != null ? Convert.ToString(boundParameters[npi - 1], CultureInfo.InvariantCulture) : null;
                   }
                 }//if
               }

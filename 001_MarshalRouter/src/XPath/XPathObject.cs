@@ -175,7 +175,7 @@ namespace Marshal.Router.XPath
 					object obj = xmlSerializer.Deserialize(xmlReader);
 					if (obj is XPathObject)
 					{
-						// prefix is not copied, so a loaded mapping keeps "p".
+						this.prefix = (obj as XPathObject).prefix;
 						this.xpath = (obj as XPathObject).xpath;
 						this.classType = (obj as XPathObject).classType;
 						this.propertyXPaths = (obj as XPathObject).propertyXPaths;
@@ -185,7 +185,7 @@ namespace Marshal.Router.XPath
 		}
 		public override string ToString()
 		{
-			return string.Format("{0}=>{1}", this.xpath ?? "", this.classType.FullName ?? "");
+			return string.Format("{0}=>{1}", this.xpath ?? "", this.classType?.FullName ?? "");
 		}
 		public XPathObject(string xpathFile) : this()
 		{
