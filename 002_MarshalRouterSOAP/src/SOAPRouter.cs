@@ -24,6 +24,8 @@ namespace Marshal.Router.SOAP
         StreamWriter _writer = null;
         NetworkStream _stream = null;
         ReportStatus _statusCB = null;
+        // Selected columns find their property in any letter case
+        const BindingFlags ColumnBinding = BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase;
 
 
         /// <summary>
@@ -288,7 +290,7 @@ namespace Marshal.Router.SOAP
                                         }
                                         else
                                         {
-                                            columnsJson.Put(ColumnToMetadata(service, mi, mi.ReturnType.IsArray ? mi.ReturnType.GetElementType().GetProperty(s, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase) : mi.ReturnType.GetProperty(s, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)));
+                                            columnsJson.Put(ColumnToMetadata(service, mi, mi.ReturnType.IsArray ? mi.ReturnType.GetElementType().GetProperty(s, ColumnBinding) : mi.ReturnType.GetProperty(s, ColumnBinding)));
                                         }
                                     }
                                     metadataJsonObject.Put("columns", columnsJson);
@@ -319,7 +321,7 @@ namespace Marshal.Router.SOAP
                                         JSONObject rowJson = new JSONObject();
                                         foreach (string s in columns)
                                         {
-                                            SetValue(rowJson, ordinalMode ? Ordinal(columns, s).ToString() : s, mi.ReturnType.GetElementType().GetProperty(s, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase).GetValue((result as Array).GetValue(i), null));
+                                            SetValue(rowJson, ordinalMode ? Ordinal(columns, s).ToString() : s, mi.ReturnType.GetElementType().GetProperty(s, ColumnBinding).GetValue((result as Array).GetValue(i), null));
                                         }
 
                                         JSONObject posVal = new JSONObject();
@@ -337,7 +339,7 @@ namespace Marshal.Router.SOAP
                                     JSONObject rowJson = new JSONObject();
                                     foreach (string s in columns)
                                     {
-                                        SetValue(rowJson, ordinalMode ? Ordinal(columns, s).ToString() : s, mi.ReturnType.GetProperty(s, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase).GetValue(result, null));
+                                        SetValue(rowJson, ordinalMode ? Ordinal(columns, s).ToString() : s, mi.ReturnType.GetProperty(s, ColumnBinding).GetValue(result, null));
                                     }
                                     JSONObject posVal = new JSONObject();
                                     posVal.Put("index", new JSONArray("[" + resultSetNo.ToString() + ", 0]"));

@@ -112,9 +112,16 @@ namespace Marshal.Router.SQLParser
     {
       CParserToken c = null;
       foreach(CParserToken cpt in list)
-        c = (c == null || c.Precedence < cpt.Precedence || (c.Precedence == cpt.Precedence && cpt.Type == EParserToken.Operator && cpt.NumberOfExits == 2)) ? cpt : c;
+        c = (c == null || c.Precedence < cpt.Precedence || (c.Precedence == cpt.Precedence && IsLeftGrouped(cpt))) ? cpt : c;
       return c;
     }//FindHighestPrecedence
+    /// <summary>
+    /// Two-operand operators group to the left; FindHighestPrecedence and Refactor both rest on it.
+    /// </summary>
+    protected static bool IsLeftGrouped(CParserToken token)
+    {
+      return token.Type == EParserToken.Operator && token.NumberOfExits == 2;
+    }//IsLeftGrouped
     /// <summary>
     /// Returns the tokens before the split token when leftOf is true, otherwise the tokens after
     /// it. Tokens are matched by reference, so each token must be its own instance.
@@ -326,7 +333,7 @@ namespace Marshal.Router.SQLParser
             // when it binds looser than the operator, and an equal-precedence right operand is
             // parenthesised too, which keeps "a - (b - c)" intact. A "," list, which groups to the
             // right, and a postfix operator's operand take the mirrored rule.
-            bool leftGrouped = top.Type == EParserToken.Operator && top.NumberOfExits == 2;
+            bool leftGrouped = IsLeftGrouped(top);
             RefactorOperatorChild(list, top, 0, leftGrouped ? RightHasHigherPrecedence(top, top.Exits[0]) : !RightHasHigherPrecedence(top.Exits[0], top)); //false if top.Exits[0] < top
             list.Add(new CLEXToken(ELEXToken.Operator, top.Token));
             if (top.Exits.Count > 1)
