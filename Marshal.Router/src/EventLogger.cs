@@ -20,11 +20,11 @@ namespace Marshal.Router
 				{
 					// Creating an event source usually needs administrator rights, so the first
 					// run may need elevation.
-					if (!EventLog.SourceExists("Marshal.Router"))
+					if (!EventLog.SourceExists(EventLogger.sSource))
 					{
-						EventLog.CreateEventSource("Marshal.Router", "Application");
+						EventLog.CreateEventSource(EventLogger.sSource, EventLogger.sLog);
 					}
-					EventLog.WriteEntry("Marshal.Router", message, type);
+					EventLog.WriteEntry(EventLogger.sSource, message, type);
 				}
 				catch (Exception)
 				{

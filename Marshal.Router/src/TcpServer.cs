@@ -93,36 +93,32 @@ namespace Marshal.Router
 						this._waitThread = null;
 					}
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					EventLogger.Log(string.Format("Stop wait thread: {0}", ex2.Message), EventLogEntryType.Error);
+					EventLogger.Log(string.Format("Stop wait thread: {0}", ex.Message), EventLogEntryType.Error);
 				}
 				// Client threads are aborted and joined one by one; a handler that blocks abort
 				// handling makes Close wait.
-				using (List<Thread>.Enumerator enumerator = this._clients.GetEnumerator())
+				foreach (Thread clientThread in this._clients)
 				{
-					while (enumerator.MoveNext())
+					try
 					{
-						Thread current = enumerator.Current;
-						try
+						if (clientThread.IsAlive)
 						{
-							if (current.IsAlive)
-							{
-								current.Abort();
-								current.Join();
-							}
+							clientThread.Abort();
+							clientThread.Join();
 						}
-						catch (Exception ex3)
-						{
-							EventLogger.Log(string.Format("Stop client thread: {0}", ex3.Message), EventLogEntryType.Error);
-						}
+					}
+					catch (Exception ex)
+					{
+						EventLogger.Log(string.Format("Stop client thread: {0}", ex.Message), EventLogEntryType.Error);
 					}
 				}
 				this._clients.Clear();
 			}
-			catch (Exception ex4)
+			catch (Exception ex)
 			{
-				EventLogger.Log(string.Format("Close Tcp Server: {0}", ex4.Message), EventLogEntryType.Error);
+				EventLogger.Log(string.Format("Close Tcp Server: {0}", ex.Message), EventLogEntryType.Error);
 			}
 			this.ReportStatus("Closed");
 		}
@@ -154,16 +150,16 @@ namespace Marshal.Router
 					thread.SetApartmentState(ApartmentState.STA);
 					// Builds a new list holding only live threads and swaps it in, so finished
 					// handlers are dropped on each accept.
-					List<Thread> list = new List<Thread>();
-					foreach (Thread current in this._clients)
+					List<Thread> liveClients = new List<Thread>();
+					foreach (Thread clientThread in this._clients)
 					{
-						if (current.IsAlive)
+						if (clientThread.IsAlive)
 						{
-							list.Add(current);
+							liveClients.Add(clientThread);
 						}
 					}
-					list.Add(thread);
-					this._clients = list;
+					liveClients.Add(thread);
+					this._clients = liveClients;
 					thread.Start();
 				}
 				catch (Exception ex)

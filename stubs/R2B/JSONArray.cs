@@ -1,5 +1,5 @@
 // Stand-in for the R2B JSON library (R2B.JSON.JSONArray): only the members that Marshal Router
-// calls. An ArrayList, since the router casts it to one.
+// calls. An ArrayList, whose items the router enumerates.
 using System;
 using System.Collections;
 using System.Web.Script.Serialization;

@@ -223,17 +223,17 @@ namespace Marshal.Router.SQLParser
 			Match match = Regex.Match(this._input.Remaining, CLEX._rxName);
 			this._input.Cursor += match.Length;
 			// Any spelling of NULL becomes a Constant token "null".
-			if (match.Value.TrimEnd(new char[0]).ToLower().CompareTo("null") == 0)
+			if (match.Value.TrimEnd().ToLower().CompareTo("null") == 0)
 			{
 				return new CLEXToken(ELEXToken.Constant, "null");
 			}
-			return new CLEXToken(ELEXToken.Name, match.Value.TrimEnd(new char[0]));
+			return new CLEXToken(ELEXToken.Name, match.Value.TrimEnd());
 		}
 		protected CLEXToken MakeOperator(string operatorPattern)
 		{
 			Match match = Regex.Match(this._input.Remaining, operatorPattern);
 			this._input.Cursor += match.Length;
-			return new CLEXToken(ELEXToken.Operator, Regex.Replace(match.Value.TrimEnd(new char[0]), "\\s+", " "));
+			return new CLEXToken(ELEXToken.Operator, Regex.Replace(match.Value.TrimEnd(), "\\s+", " "));
 		}
 		protected CLEXToken MakeAggregateOperator(string pattern)
 		{
@@ -244,7 +244,7 @@ namespace Marshal.Router.SQLParser
 			{
 				return new CLEXToken(ELEXToken.Constant, "*");
 			}
-			return new CLEXToken(ELEXToken.Operator, match.Value.TrimEnd(new char[0]));
+			return new CLEXToken(ELEXToken.Operator, match.Value.TrimEnd());
 		}
 		protected CLEXToken MakeBlock()
 		{

@@ -639,7 +639,7 @@ namespace Marshal.Router.SQLParser
 
       List<object>  boundParameters = new List<object>();
       if (statementJson.OptJSONArray("parameters") != null)
-        foreach(JSONObject json in (System.Collections.ArrayList)statementJson.OptJSONArray("parameters"))
+        foreach(JSONObject json in statementJson.OptJSONArray("parameters"))
           boundParameters.Add(json.Get("value"));
       Setup(boundParameters);
     }//SQLNameValue

@@ -53,25 +53,21 @@ namespace Marshal.Router.XPath
 		}
 		public object[] CreateInstancesFromText(string xml)
 		{
-			object[] result;
 			using (MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
 			{
-				result = this.CreateInstances(memoryStream);
+				return this.CreateInstances(memoryStream);
 			}
-			return result;
 		}
 		public object[] CreateInstances(string xmlFile)
 		{
-			object[] result;
 			using (FileStream fileStream = new FileStream(xmlFile, FileMode.Open, FileAccess.Read))
 			{
-				result = this.CreateInstances(fileStream);
+				return this.CreateInstances(fileStream);
 			}
-			return result;
 		}
 		public object[] CreateInstances(Stream stream)
 		{
-			List<object> list = new List<object>();
+			List<object> instances = new List<object>();
 			XmlDocument xmlDocument = new XmlDocument();
 			// With a null resolver, external DTDs and entities are not fetched while loading.
 			xmlDocument.XmlResolver = null;
@@ -97,36 +93,36 @@ namespace Marshal.Router.XPath
 			foreach (XmlNode xmlNode in xmlNodeList)
 			{
 				// classType needs a public parameterless constructor.
-				object obj = this.classType.Assembly.CreateInstance(this.classType.FullName);
-				foreach (XPathProperty current in this.propertyXPaths)
+				object instance = this.classType.Assembly.CreateInstance(this.classType.FullName);
+				foreach (XPathProperty propertyXPath in this.propertyXPaths)
 				{
 					// An unknown property name gives null and fails on the converter lookup below.
-					PropertyInfo property = this.classType.GetProperty(current.property);
-					XmlNode xmlNode2 = xmlNode.SelectSingleNode(current.xpath, xmlNamespaceManager);
+					PropertyInfo property = this.classType.GetProperty(propertyXPath.property);
+					XmlNode valueNode = xmlNode.SelectSingleNode(propertyXPath.xpath, xmlNamespaceManager);
 					TypeConverter converter = TypeDescriptor.GetConverter(property.PropertyType);
 					// Properties whose type cannot be converted from string are left at their
 					// defaults.
 					if (converter != null && converter.CanConvertFrom(typeof(string)))
 					{
-						if (xmlNode2 != null)
+						if (valueNode != null)
 						{
 							// Attributes give their value; elements give their full inner text.
-							string text = xmlNode2 as XmlAttribute != null ? xmlNode2.Value : xmlNode2.InnerText;
-							property.SetValue(obj, converter.ConvertFromString(text), null);
+							string text = valueNode is XmlAttribute ? valueNode.Value : valueNode.InnerText;
+							property.SetValue(instance, converter.ConvertFromString(text), null);
 						}
 						else
 						{
 							// A missing node with no fallback leaves the property unchanged.
-							if (current.fallback != null)
+							if (propertyXPath.fallback != null)
 							{
-								property.SetValue(obj, converter.ConvertFromString(current.fallback), null);
+								property.SetValue(instance, converter.ConvertFromString(propertyXPath.fallback), null);
 							}
 						}
 					}
 				}
-				list.Add(obj);
+				instances.Add(instance);
 			}
-			return list.ToArray();
+			return instances.ToArray();
 		}
 		/// <summary>
 		/// Resets the mapping so every non-indexed public property is read from the attribute of
@@ -139,10 +135,8 @@ namespace Marshal.Router.XPath
 			this.classType = templateType;
 			// Needs a non-null propertyXPaths, which the parameterless constructor provides.
 			this.propertyXPaths.Clear();
-			PropertyInfo[] properties = templateType.GetProperties();
-			for (int i = 0; i < properties.Length; i++)
+			foreach (PropertyInfo propertyInfo in templateType.GetProperties())
 			{
-				PropertyInfo propertyInfo = properties[i];
 				if (propertyInfo.GetIndexParameters().Length == 0)
 				{
 					this.propertyXPaths.Add(new XPathProperty
@@ -172,13 +166,12 @@ namespace Marshal.Router.XPath
 				using (XmlReader xmlReader = XmlReader.Create(fileStream))
 				{
 					XmlSerializer xmlSerializer = new XmlSerializer(typeof(XPathObject));
-					object obj = xmlSerializer.Deserialize(xmlReader);
-					if (obj is XPathObject)
+					if (xmlSerializer.Deserialize(xmlReader) is XPathObject loaded)
 					{
-						this.prefix = (obj as XPathObject).prefix;
-						this.xpath = (obj as XPathObject).xpath;
-						this.classType = (obj as XPathObject).classType;
-						this.propertyXPaths = (obj as XPathObject).propertyXPaths;
+						this.prefix = loaded.prefix;
+						this.xpath = loaded.xpath;
+						this.classType = loaded.classType;
+						this.propertyXPaths = loaded.propertyXPaths;
 					}
 				}
 			}
