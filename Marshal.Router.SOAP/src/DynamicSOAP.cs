@@ -169,9 +169,7 @@ namespace Marshal.Router.SOAP
             {
                 try
                 {
-                    var downcasted = (soapClient as SoapHttpClientProtocol);
-
-                    downcasted.Dispose();
+                    (soapClient as SoapHttpClientProtocol).Dispose();
                 }
                 catch (Exception) { }
             }

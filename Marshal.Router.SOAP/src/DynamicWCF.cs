@@ -181,10 +181,10 @@ namespace Marshal.Router.SOAP
             {
                 if (soapClient != null && _credential != null)
                 {
-                    var casting = soapClient.GetType().GetProperty("ClientCredentials").GetValue(soapClient, null);
-                    if (casting is ClientCredentials && (casting as ClientCredentials).Windows != null)
+                    var credentials = soapClient.GetType().GetProperty("ClientCredentials").GetValue(soapClient, null) as ClientCredentials;
+                    if (credentials != null && credentials.Windows != null)
                     {
-                        (casting as ClientCredentials).Windows.ClientCredential = _credential;
+                        credentials.Windows.ClientCredential = _credential;
                     }
                 }
             }

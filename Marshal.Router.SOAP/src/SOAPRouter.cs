@@ -441,7 +441,7 @@ namespace Marshal.Router.SOAP
             column.Put("type_name", t2ct.ColumnTypeName);
             column.Put("column_size", 0);
             column.Put("buffer_length", 0);
-            column.Put("decimal_digits", t2ct.ColumnTypeInt == 3 ? 28 : 0);
+            column.Put("decimal_digits", t2ct.ColumnTypeInt == (int)ColumnType.DECIMAL ? 28 : 0);
             column.Put("num_prec_radix", 0);
             column.Put("nullable", t2ct.IsNullable);
             column.Put("remarks", "");
