@@ -77,7 +77,7 @@ namespace Marshal.Router.SQLParser
 		/// <summary>
 		/// Keyword operators followed directly by "(" with no space, as in NOT(.
 		/// </summary>
-		private static string _rxOperator2 = string.Concat(new string[]
+		private static string _rxOperatorBeforeBlock = string.Concat(new string[]
 		{
 			"((n|N)(o|O)(t|T)\\s+(l|L)(i|I)(k|K)(e|E)",
 			"|",
@@ -93,7 +93,7 @@ namespace Marshal.Router.SQLParser
 		/// <summary>
 		/// ASC or DESC only at a word end, comma or end of input.
 		/// </summary>
-		private static string _rxOperator3 = "((a|A)(s|S)(c|C)|(d|D)(e|E)(s|S)(c|C))(?=(\\s|,|$))";
+		private static string _rxSortOrder = "((a|A)(s|S)(c|C)|(d|D)(e|E)(s|S)(c|C))(?=(\\s|,|$))";
 		/// <summary>
 		/// ALL or DISTINCT followed by whitespace, or a "*" just before ")", as in COUNT(*).
 		/// </summary>
@@ -183,13 +183,13 @@ namespace Marshal.Router.SQLParser
 			{
 				return this.MakeOperator(CLEX._rxOperator);
 			}
-			if (this.StartMatch(CLEX._rxOperator2))
+			if (this.StartMatch(CLEX._rxOperatorBeforeBlock))
 			{
-				return this.MakeOperator(CLEX._rxOperator2);
+				return this.MakeOperator(CLEX._rxOperatorBeforeBlock);
 			}
-			if (this.StartMatch(CLEX._rxOperator3))
+			if (this.StartMatch(CLEX._rxSortOrder))
 			{
-				return this.MakeOperator(CLEX._rxOperator3);
+				return this.MakeOperator(CLEX._rxSortOrder);
 			}
 			// Names are tried last so keyword operators match first.
 			if (this.StartMatch(CLEX._rxName))
